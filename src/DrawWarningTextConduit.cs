@@ -13,7 +13,7 @@ namespace Tweener
         /// </summary>
         RhinoViewport vp;
         int rank;
-        public DrawWarningTextConduit(string m,int r)
+        public DrawWarningTextConduit(string m,int r = 0)
         {
             message = m;
             col = Color.Red;

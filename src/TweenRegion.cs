@@ -179,7 +179,7 @@ namespace Tweener
             }
 
             // Remove z-coordinates from ABM mesh
-            ABM2.Transform(Transform.PlanarProjection(Plane.WorldXY)); // Flatten ABM mesh
+            ABM2.Transform(Rhino.Geometry.Transform.PlanarProjection(Plane.WorldXY)); // Flatten ABM mesh
 
             // If already computed, remove previous isolines from visual
             if (TweenCurvesConduit != null)
@@ -233,7 +233,7 @@ namespace Tweener
         }
         public BoundingBox PlanarBoundingBox()
         {
-            BoundingBox bb = BoundingBox.Empty;
+            Rhino.Geometry.BoundingBox bb = Rhino.Geometry.BoundingBox.Empty;
             foreach (Curve c in planarCurvesUnordered)
                 bb.Union(c.GetBoundingBox(false));
             return bb;

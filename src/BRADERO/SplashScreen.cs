@@ -35,7 +35,7 @@ namespace BRADERO
             var subTitleLabel = new Label
             {
                 Text = "Made by maker.example",
-                Font = new Font(FontFamilies.Sans, 12, FontStyle.Normal),
+                Font = new Font(FontFamilies.Sans, 12, FontStyle.None),
                 TextAlignment = TextAlignment.Center,
                 TextColor = Colors.DarkGray
             };
