@@ -263,25 +263,25 @@ namespace Rhino.Geometry
 
     public class PointCloud : GeometryBase
     {
-        readonly Point3d[] points;
+        readonly double[] xyz;
 
         public PointCloud(IEnumerable<Point3d> points)
         {
-            this.points = points.ToArray();
+            xyz = points.SelectMany(p => new[] { p.X, p.Y, p.Z }).ToArray();
         }
 
         /// <summary>Index of the closest point, -1 when the cloud is empty.</summary>
         public int ClosestPoint(Point3d testPoint)
         {
             int best = -1;
-            double bestD = double.PositiveInfinity;
-            for (int i = 0; i < points.Length; i++)
+            double bestD = double.PositiveInfinity, x = testPoint.X, y = testPoint.Y, z = testPoint.Z;
+            for (int i = 0; i < xyz.Length; i += 3)
             {
-                double d = points[i].DistanceToSquared(testPoint);
+                double dx = xyz[i] - x, dy = xyz[i + 1] - y, dz = xyz[i + 2] - z, d = dx * dx + dy * dy + dz * dz;
                 if (d < bestD)
                 {
                     bestD = d;
-                    best = i;
+                    best = i / 3;
                 }
             }
             return best;

@@ -1,7 +1,7 @@
-// Part of the plain stand-in for Rhino's geometry (RhinoCommon): planar regions (curve boolean
-// difference, planar breps), their meshing, mesh/plane intersection and polyline clean-up.
-// NetTopologySuite does the planar polygon work and the triangulation. Of MeshingParameters only
-// MaximumEdgeLength is used; the other settings (GridMinCount etc.) are ignored.
+// Part of the plain stand-in for Rhino's geometry (RhinoCommon): planar regions, their meshing,
+// mesh/plane intersection and polyline clean-up. NetTopologySuite does the planar polygon work and
+// the triangulation. Of MeshingParameters only MaximumEdgeLength is used; the other settings
+// (GridMinCount etc.) are ignored.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,16 +17,14 @@ namespace Rhino.Geometry
 {
     internal static class Nts
     {
-        internal static readonly GeometryFactory Factory = new GeometryFactory();
+        internal static readonly GeometryFactory F = new GeometryFactory();
 
         // The closed curve as an XY polygon without holes; null if it is not closed or degenerate.
         internal static Polygon ToPolygon(Curve c)
         {
             if (c == null || c.Points == null || !c.Points.IsClosed) return null;
-            var pts = c.Points.Select(p => new Coordinate(p.X, p.Y)).ToList();
-            pts[pts.Count - 1] = pts[0].Copy();
-            Coordinate[] ring = CoordinateArrays.RemoveRepeatedPoints(pts.ToArray());
-            return ring.Length < 4 ? null : Factory.CreatePolygon(ring);
+            Coordinate[] ring = CoordinateArrays.RemoveRepeatedPoints(c.Points.Select(p => new Coordinate(p.X, p.Y)).ToArray());
+            return ring.Length < 4 ? null : F.CreatePolygon(ring);
         }
 
         internal static Curve ToCurve(LineString ring) => new PolylineCurve(ring.Coordinates.Select(c => new Point3d(c.X, c.Y, 0)));
@@ -46,10 +44,7 @@ namespace Rhino.Geometry
                 return Enumerable.Range(0, r.NumGeometries).Select(r.GetGeometryN).OfType<Polygon>().Where(p => !p.IsEmpty)
                     .SelectMany(p => new[] { p.ExteriorRing }.Concat(p.InteriorRings)).Select(Nts.ToCurve).ToArray();
             }
-            catch (Exception)
-            {
-                return new Curve[0];
-            }
+            catch (Exception) { return new Curve[0]; }
         }
     }
 
@@ -72,7 +67,7 @@ namespace Rhino.Geometry
             }
             return Enumerable.Range(0, n).Where(i => depth[i] % 2 == 0).Select(i => new Brep
             {
-                Regions = { Nts.Factory.CreatePolygon(rings[i].Shell,
+                Regions = { Nts.F.CreatePolygon(rings[i].Shell,
                     Enumerable.Range(i + 1, n - i - 1).Where(j => parent[j] == i).Select(j => rings[j].Shell).ToArray()) }
             }).ToArray();
         }
@@ -130,7 +125,7 @@ namespace Rhino.Geometry
                 }
                 seq.Add(seq[0]);
                 seq = CoordinateArrays.RemoveRepeatedPoints(seq.ToArray()).ToList();
-                if (seq.Count >= 2) constraints.Add(Nts.Factory.CreateLineString(seq.ToArray()));
+                if (seq.Count >= 2) constraints.Add(Nts.F.CreateLineString(seq.ToArray()));
             }
             var inside = new IndexedPointInAreaLocator(region);
             var distance = new IndexedFacetDistance(region.Boundary);
@@ -140,20 +135,20 @@ namespace Rhino.Geometry
                 {
                     var c = new Coordinate(x, y);
                     if (inside.Locate(c) == Location.Interior
-                        && !distance.IsWithinDistance(Nts.Factory.CreatePoint(c), h / 2 * 0.999999)) Add(x, y);
+                        && !distance.IsWithinDistance(Nts.F.CreatePoint(c), h / 2 * 0.999999)) Add(x, y);
                 }
             QuadEdgeSubdivision sub;
             try
             {
-                var builder = new ConformingDelaunayTriangulationBuilder { Constraints = Nts.Factory.CreateMultiLineString(constraints.ToArray()) };
-                builder.SetSites(Nts.Factory.CreateMultiPointFromCoords(pts.ToArray()));
-                sub = builder.GetSubdivision();
+                var cdt = new ConformingDelaunayTriangulationBuilder { Constraints = Nts.F.CreateMultiLineString(constraints.ToArray()) };
+                cdt.SetSites(Nts.F.CreateMultiPointFromCoords(pts.ToArray()));
+                sub = cdt.GetSubdivision();
             }
             catch (Exception) // constraints it cannot honour: plain Delaunay, filtered the same way
             {
-                var builder = new DelaunayTriangulationBuilder();
-                builder.SetSites(pts.ToArray());
-                sub = builder.GetSubdivision();
+                var dt = new DelaunayTriangulationBuilder();
+                dt.SetSites(pts.ToArray());
+                sub = dt.GetSubdivision();
             }
             // Slivers of ring points that floating-point rounding leaves off a straight run are dropped.
             var faces = new List<int[]>();
@@ -166,11 +161,9 @@ namespace Rhino.Geometry
                     faces.Add(area2 > 0 ? new[] { a, b, c } : new[] { a, c, b });
             }
             // Keep only the vertices some triangle uses, in their order.
-            var map = Enumerable.Repeat(-1, pts.Count).ToArray();
-            foreach (int v in faces.SelectMany(f => f)) map[v] = 0;
+            var used = new HashSet<int>(faces.SelectMany(f => f));
             var mesh = new Mesh();
-            for (int i = 0; i < pts.Count; i++)
-                map[i] = map[i] < 0 ? -1 : mesh.Vertices.Add(pts[i].X, pts[i].Y, 0);
+            int[] map = pts.Select((p, i) => used.Contains(i) ? mesh.Vertices.Add(p.X, p.Y, 0) : -1).ToArray();
             foreach (int[] f in faces) mesh.Faces.AddFace(map[f[0]], map[f[1]], map[f[2]]);
             return mesh;
         }
