@@ -43,7 +43,7 @@ namespace Tweener.Tests
             new PolylineCurve(new[] { new Point3d(x0, y0, 0), new Point3d(x1, y1, 0) });
 
         public static PolylineCurve Circle(double r, int n = 96) =>
-            new PolylineCurve(Enumerable.Range(0, n + 1).Select(k => new Point3d(r * Math.Cos(2 * Math.PI * k / n), r * Math.Sin(2 * Math.PI * k / n), 0)));
+            new PolylineCurve(Enumerable.Range(0, n + 1).Select(k => new Point3d(r * Math.Cos(2 * Math.PI * (k % n) / n), r * Math.Sin(2 * Math.PI * (k % n) / n), 0)));
 
         /// <summary>The 4 by 1 grid tweened from its left edge (0) to its right edge (1).</summary>
         public static TweenRegion3 GridRegion() => new TweenRegion3(Grid(4, 1), Line(0, 0, 0, 1), Line(4, 0, 4, 1));
