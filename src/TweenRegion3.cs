@@ -562,6 +562,13 @@ namespace Tweener
 
             var res = ClassifyBoundary(ABM2, out var stat);
 
+            // A cancelled classification leaves no status; the region stops here, disposed.
+            if (stat == null)
+            {
+                Dispose();
+                return;
+            }
+
             if (res == 1)
             {
                 RhinoApp.WriteLine("Tweener error: not all tween curves could be pulled back to the mesh. Cannot tween in this case.");

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Linq;
+using System.Threading;
 using Rhino.Geometry;
 using Xunit;
 
@@ -145,6 +146,31 @@ namespace Tweener.Tests
 
             new AnimDisplayConduit3(r).SetTransp(0.25);
             Assert.All(r.ABM2.VertexColors, c => Assert.Equal(191, c.A));
+            r.Dispose();
+        }
+
+        [Fact]
+        public void CancelledTokenStopsConstruction()
+        {
+            Host.NewDoc();
+            TweenRegion3 r;
+            Cancel.SetToken(new CancellationToken(true));
+            try
+            {
+                r = Host.GridRegion();
+            }
+            finally
+            {
+                Cancel.ClearToken();
+            }
+            Assert.False(r.IsValid);
+            Assert.Null(r.ZeroOneSolution);
+            Assert.Equal(0, r.UseCount);
+            r.Dispose();
+
+            r = Host.GridRegion();
+            Assert.True(r.IsValid);
+            Assert.Equal(0.5, r.ZeroOneSolution[Array.IndexOf(Xs(r.ABM2), 2.0)], 6);
             r.Dispose();
         }
     }
