@@ -32,6 +32,24 @@ namespace Tweener.Tests
         }
 
         [Fact]
+        public void SeparateQuadsAreWeldedBeforeTheSolve()
+        {
+            Host.NewDoc();
+            var m = new Mesh();
+            for (int x = 0; x < 4; x++)
+            {
+                foreach (var (px, py) in new[] { (x, 0), (x + 1, 0), (x + 1, 1), (x, 1) })
+                    m.Vertices.Add(px, py, 0);
+                m.Faces.AddFace(4 * x, 4 * x + 1, 4 * x + 2, 4 * x + 3);
+            }
+            var r = new TweenRegion3(m, Host.Line(0, 0, 0, 1), Host.Line(4, 0, 4, 1));
+            Assert.True(r.IsValid);
+            Assert.Equal(10, r.ABM2.Vertices.Count);
+            for (int i = 0; i < 10; i++)
+                Assert.Equal(r.ABM2.Vertices[i].X / 4, r.ZeroOneSolution[i], 6);
+        }
+
+        [Fact]
         public void BrokenMeshesAreRefused()
         {
             Host.NewDoc();
