@@ -59,8 +59,6 @@ namespace Rhino.Display
         internal DrawEventArgs(DisplayPipeline display) { Display = display; }
 
         public DisplayPipeline Display { get; }
-
-        public RhinoViewport Viewport => Display.Viewport;
     }
 
     public class CalculateBoundingBoxEventArgs : DrawEventArgs

@@ -13,18 +13,14 @@ namespace Rhino.DocObjects
 {
     public class ObjectAttributes
     {
-        public string Name { get; set; }
     }
 
     [Flags]
     public enum ObjectType : uint
     {
         None = 0,
-        Point = 1,
         Curve = 4,
-        Brep = 16,
         Mesh = 32,
-        AnyObject = 0xFFFFFFFF,
     }
 
     public class RhinoObject
@@ -42,7 +38,7 @@ namespace Rhino.DocObjects
 
         public ObjectAttributes Attributes { get; }
 
-        public ObjectType ObjectType => Geometry is Curve ? ObjectType.Curve : Geometry is Mesh ? ObjectType.Mesh : Geometry is Brep ? ObjectType.Brep : ObjectType.None;
+        public ObjectType ObjectType => Geometry is Curve ? ObjectType.Curve : Geometry is Mesh ? ObjectType.Mesh : ObjectType.None;
     }
 
     public class ObjRef
@@ -56,11 +52,7 @@ namespace Rhino.DocObjects
 
         public Guid ObjectId => Object.Id;
 
-        public GeometryBase Geometry() => Object.Geometry;
-
         public Curve Curve() => Object.Geometry as Curve;
-
-        public Mesh Mesh() => Object.Geometry as Mesh;
     }
 }
 
@@ -227,7 +219,6 @@ namespace Rhino.PlugIns
     {
         Success = 0,
         ErrorShowDialog = 1,
-        ErrorNoDialog = 2,
     }
 
     public enum LoadPlugInResult

@@ -125,8 +125,6 @@ namespace Rhino.Geometry
 
         public Point3d From { get; set; }
         public Point3d To { get; set; }
-
-        public double Length => From.DistanceTo(To);
     }
 
     public struct Plane
@@ -174,8 +172,6 @@ namespace Rhino.Geometry
             }
             return new Transform(m);
         }
-
-        public double this[int row, int column] => m[4 * row + column];
 
         public static Transform operator *(Transform a, Transform b)
         {
@@ -239,8 +235,6 @@ namespace Rhino.Geometry
     public class NurbsCurve : Curve
     {
         internal NurbsCurve(IEnumerable<Point3d> points) : base(points) { }
-
-        public int Degree => 1;
     }
 
     /// <summary>A planar region; its content and operations are in Planar.cs.</summary>
@@ -328,8 +322,6 @@ namespace Rhino.Collections
 
         public int ClosestIndex(Point3d testPoint) => new PointCloud(this).ClosestPoint(testPoint);
 
-        public CoordinateAccess X => new CoordinateAccess(this, 0);
-        public CoordinateAccess Y => new CoordinateAccess(this, 1);
         public CoordinateAccess Z => new CoordinateAccess(this, 2);
 
         /// <summary>Reads and writes one coordinate of each point.</summary>
