@@ -143,8 +143,6 @@ namespace Rhino.Geometry
             return best;
         }
 
-        static Vector3d Cross(Vector3d a, Vector3d b) => new Vector3d(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
-
         static Point3d ClosestOnSegment(Point3d p, Point3d a, Point3d b)
         {
             var ab = b - a;
@@ -154,12 +152,12 @@ namespace Rhino.Geometry
 
         static Point3d ClosestOnTriangle(Point3d p, Point3d a, Point3d b, Point3d c)
         {
-            var n = Cross(b - a, c - a);
+            var n = Vector3d.CrossProduct(b - a, c - a);
             double nn = n * n;
             if (nn > 0)
             {
                 var q = p + n * (-((p - a) * n) / nn);
-                if (Cross(b - a, q - a) * n >= 0 && Cross(c - b, q - b) * n >= 0 && Cross(a - c, q - c) * n >= 0)
+                if (Vector3d.CrossProduct(b - a, q - a) * n >= 0 && Vector3d.CrossProduct(c - b, q - b) * n >= 0 && Vector3d.CrossProduct(a - c, q - c) * n >= 0)
                     return q;
             }
             return new[] { ClosestOnSegment(p, a, b), ClosestOnSegment(p, b, c), ClosestOnSegment(p, c, a) }

@@ -189,8 +189,8 @@ namespace Rhino.Geometry
         {
             static bool Straight(Point3d a, Point3d b, Point3d c, double tol)
             {
-                Vector3d u = b - a, v = c - b, x = new Vector3d(u.Y * v.Z - u.Z * v.Y, u.Z * v.X - u.X * v.Z, u.X * v.Y - u.Y * v.X);
-                return u.Length == 0 || v.Length == 0 || Math.Atan2(x.Length, u.X * v.X + u.Y * v.Y + u.Z * v.Z) < tol;
+                Vector3d u = b - a, v = c - b;
+                return u.Length == 0 || v.Length == 0 || Math.Atan2(Vector3d.CrossProduct(u, v).Length, u * v) < tol;
             }
             int before = Count;
             bool closed = IsClosed && Count >= 4;
