@@ -165,6 +165,15 @@ namespace Rhino.Input
                 input.Enqueue(w);
         }
 
+        /// <summary>Takes the next word if it is _Enter.</summary>
+        static bool TakeEnter()
+        {
+            if (input.Count == 0 || !input.Peek().Equals("_Enter", StringComparison.OrdinalIgnoreCase))
+                return false;
+            input.Dequeue();
+            return true;
+        }
+
         static RhinoObject Pick(ObjectType filter)
         {
             var o = Guid.TryParse(input.Dequeue(), out var id) ? RhinoDoc.ActiveDoc.Objects.Find(id) : null;
@@ -176,11 +185,8 @@ namespace Rhino.Input
             rhObject = null;
             if (input.Count == 0)
                 return Result.Cancel;
-            if (input.Peek().Equals("_Enter", StringComparison.OrdinalIgnoreCase))
-            {
-                input.Dequeue();
+            if (TakeEnter())
                 return acceptNothing ? Result.Nothing : Result.Cancel;
-            }
             var o = Pick(filter);
             if (o == null)
                 return Result.Cancel;
@@ -194,15 +200,13 @@ namespace Rhino.Input
             if (input.Count == 0)
                 return Result.Cancel;
             var picked = new List<ObjRef>();
-            while (input.Count > 0 && !input.Peek().Equals("_Enter", StringComparison.OrdinalIgnoreCase))
+            while (input.Count > 0 && !TakeEnter())
             {
                 var o = Pick(filter);
                 if (o == null)
                     return Result.Cancel;
                 picked.Add(new ObjRef(o));
             }
-            if (input.Count > 0)
-                input.Dequeue();
             if (picked.Count == 0)
                 return acceptNothing ? Result.Nothing : Result.Cancel;
             rhObjects = picked.ToArray();
