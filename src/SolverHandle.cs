@@ -14,7 +14,8 @@ namespace Tweener
     public class SolverHandle : SafeHandle
     {
         private const string Lib = "sldm";
-        private static string folder;
+        /// <summary>The licence answer: trial expired, go on in the basic tier.</summary>
+        private const int TrialExpired = 19;
 
         public bool dllfound { get; private set; }
         public int err { get; private set; }
@@ -38,20 +39,12 @@ namespace Tweener
         [DllImport(Lib)] private static extern int sldm_save(SolverHandle h, string path);
         [DllImport(Lib)] private static extern int sldm_weld(double[] xyz, int nv, int[] tri, int nt, double radius, double[] oxyz, int[] otri, int[] map, out int onv);
 
-        static SolverHandle()
-        {
-            // Only used when a folder was given; otherwise the default probing finds the library.
-            NativeLibrary.SetDllImportResolver(typeof(SolverHandle).Assembly, (name, asm, path) =>
-                name == Lib && folder != null
-                && NativeLibrary.TryLoad(Path.Combine(folder, OperatingSystem.IsWindows() ? "sldm.dll" : "libsldm.so"), out var h)
-                    ? h : IntPtr.Zero);
-        }
-
-        /// <summary>Empty native instance; if sldm cannot be loaded, dllfound stays false.</summary>
+        /// <summary>
+        /// Empty native instance; if sldm cannot be loaded, dllfound stays false. Every caller
+        /// passes no folder: the library is found beside the assembly.
+        /// </summary>
         public SolverHandle(List<string> messages, string folder) : base(IntPtr.Zero, true)
         {
-            if (folder != null)
-                SolverHandle.folder = folder;
             try
             {
                 SetHandle(sldm_new());
@@ -66,8 +59,6 @@ namespace Tweener
         /// <summary>A new native instance holding a copy of other's mesh, with its own solutions.</summary>
         public SolverHandle(SolverHandle other, string folder) : base(IntPtr.Zero, true)
         {
-            if (folder != null)
-                SolverHandle.folder = folder;
             SetHandle(sldm_copy(other));
             dllfound = true;
             err = other.err;
@@ -96,7 +87,7 @@ namespace Tweener
             err = sldm_alloc(this, xyz, nv, triangles, nt, status, out int nb);
             nbound = nb;
             solutions = new double[nv];
-            return Tuple.Create(19, err);
+            return Tuple.Create(TrialExpired, err);
         }
 
         /// <summary>Solves Laplace(u) = rho with u = bvf on the Dirichlet vertices into solutions.</summary>
@@ -130,7 +121,7 @@ namespace Tweener
         /// <summary>Licence info: (code 19, MAC address, no start, no end).</summary>
         public Tuple<int, string, DateTime, DateTime> li()
         {
-            return Tuple.Create(19, macaddress(), DateTime.MinValue, DateTime.MinValue);
+            return Tuple.Create(TrialExpired, macaddress(), DateTime.MinValue, DateTime.MinValue);
         }
 
         /// <summary>No lease exists: (MinValue, MinValue).</summary>
