@@ -25,8 +25,7 @@ int before = doc.Objects.Count;
 RhinoApp.RunScript("Tweener " + string.Join(" ", ids) + " _Enter", true);
 foreach (var o in doc.Objects.Skip(before))
 {
-    string size = o.Geometry is PolylineCurve c ? c.PointCount + " points" : o.Geometry is Mesh m ? m.Vertices.Count + " vertices" : "";
-    var box = o.Geometry is Curve cc ? cc.GetBoundingBox(true) : ((Mesh)o.Geometry).GetBoundingBox(true);
-    Console.WriteLine($"Added {o.Geometry.GetType().Name}: {size}, box {box}");
+    var c = (PolylineCurve)o.Geometry;
+    Console.WriteLine($"Added {c.GetType().Name}: {c.PointCount} points, box {c.GetBoundingBox(true)}");
 }
 Console.WriteLine($"{doc.Objects.Count - before} objects added");
