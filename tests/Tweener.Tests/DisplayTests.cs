@@ -35,7 +35,8 @@ namespace Tweener.Tests
             Assert.DoesNotContain(r.ABM2, p.Meshes);
             Assert.Equal(0, LinesOf(p, Color.BlueViolet) + LinesOf(p, Color.MediumPurple));
             r.EnableConduits();
-            Assert.Equal(14, LinesOf(Frame(doc), Color.BlueViolet) + LinesOf(Frame(doc), Color.MediumPurple));
+            p = Frame(doc);
+            Assert.Equal(14, LinesOf(p, Color.BlueViolet) + LinesOf(p, Color.MediumPurple));
             r.Dispose();
         }
 
