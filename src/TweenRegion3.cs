@@ -347,7 +347,7 @@ namespace Tweener
 
         /// <summary>Lightweight constructor: tweens from the first naked edge to the remaining naked edges.</summary>
         public TweenRegion3(Mesh M)
-            : this(M, new[] { M.GetNakedEdges()[0] }, M.GetNakedEdges().Skip(1).ToArray()) { }
+            : this(M ?? new Mesh(), M == null ? new Polyline[0] : new[] { M.GetNakedEdges()[0] }, M?.GetNakedEdges().Skip(1).ToArray() ?? new Polyline[0]) { }
 
         /// <summary>
         /// Resets the wrapper's boundary to the given boundary curves, pulled

@@ -40,6 +40,14 @@ namespace Tweener.Tests
         }
 
         [Fact]
+        public void OuterCurveTwiceFailsWithoutARegion()
+        {
+            var doc = Host.NewDoc();
+            Assert.Empty(RunTweener(doc, false, Host.Circle(10), Host.Circle(10)));
+            Assert.Equal(2, doc.Objects.Count);
+        }
+
+        [Fact]
         public void ElevenCurvesAreRefused()
         {
             var doc = Host.NewDoc();
