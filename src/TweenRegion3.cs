@@ -383,6 +383,13 @@ namespace Tweener
 
             var r = ClassifyBoundary(ABM2, out var stat);
 
+            // A cancelled classification leaves no status; the reset stops here, disposed.
+            if (stat == null)
+            {
+                Dispose();
+                return;
+            }
+
             if (r == 1)
                 throw new Exception("Tweener error: not all tween curves could be pulled back to the mesh. Cannot tween in this case.");
 
@@ -438,7 +445,7 @@ namespace Tweener
                     Dispose();
                     return;
             }
-            // Mesh codes: 0 continues, while 22, 23 and 24 dispose and stop.
+            // Mesh codes: 0 continues, while 22, 23, 24 and any other code dispose and stop.
             switch (lie.Item2)
             {
                 case 22:
@@ -458,7 +465,7 @@ namespace Tweener
                 default:
                     RhinoApp.WriteLine("Error - some internal error " + lie.Item2 + " - this should not occur. Please kindly write me about it, so Tweener can improve,thank you");
                     Dispose();
-                    break;
+                    return;
             }
 
             if (Info != 0)
@@ -651,7 +658,7 @@ namespace Tweener
                 default:
                     RhinoApp.WriteLine("Error - some internal error " + lierror.Item2 + " - this should not occur. Please kindly write me about it, so Tweener can improve,thank you");
                     Dispose();
-                    break;
+                    return;
             }
 
             if (Info != 0)
@@ -790,6 +797,8 @@ namespace Tweener
             TweenMeshConduit = null;
             Scale = other.Scale;
             BoundaryValuesFlat = (double[])other.BoundaryValuesFlat.Clone();
+            BoundaryValuesAsArrays = other.BoundaryValuesAsArrays.Select(a => (double[])a.Clone()).ToList();
+            firstBoundary = other.firstBoundary;
             rho = (double[])other.rho.Clone();
             Gradient = other.Gradient?.Clone();
         }

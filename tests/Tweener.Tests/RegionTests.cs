@@ -110,6 +110,12 @@ namespace Tweener.Tests
                 for (int i = 0; i < x.Length; i++)
                     Assert.Equal(x[i], copy.Solutions[i], 6);
                 Assert.Equal(before, r.Solutions);
+                // The copy's offsets are its own: the "to" edge lowered by a quarter moves x = 4 to 0.75.
+                Array.Fill(copy.GetBoundary(1), -0.25 * r.Scale);
+                copy.BoundaryToScalarField();
+                Assert.Equal(0.75, copy.Displayed()[Array.IndexOf(x, 4.0)], 6);
+                Assert.All(r.GetBoundary(1), v => Assert.Equal(0, v));
+                Assert.True(copy.gaugeRhoScale(1, 1) > 0);
                 copy.Dispose();
             }
             r.Dispose();
@@ -171,6 +177,18 @@ namespace Tweener.Tests
             r = Host.GridRegion();
             Assert.True(r.IsValid);
             Assert.Equal(0.5, r.ZeroOneSolution[Array.IndexOf(Xs(r.ABM2), 2.0)], 6);
+
+            // A cancelled reset stops too, disposed.
+            Cancel.SetToken(new CancellationToken(true));
+            try
+            {
+                r.ResetBoundary(r.ABM2, new[] { Host.Line(4, 0, 4, 1) }, new[] { Host.Line(0, 0, 0, 1) });
+            }
+            finally
+            {
+                Cancel.ClearToken();
+            }
+            Assert.False(r.IsValid);
             r.Dispose();
         }
     }
