@@ -434,13 +434,13 @@ namespace Tweener
 
             string ext = System.IO.Path.GetExtension(resourceFullName);
             if (string.IsNullOrEmpty(ext)) ext = ".png";
-            // The name is fixed per resource, so an existing file is overwritten and every process
-            // shares the same path.
+            // Each extraction writes a file of its own, so no two calls or processes share a path.
             string tempPath = System.IO.Path.Combine(
                 System.IO.Path.GetTempPath(),
-                $"Tweener_{baseResourceName}{ext}");
+                $"Tweener_{baseResourceName}_{Guid.NewGuid():N}{ext}");
 
-            // Extraction runs outside the lock, so concurrent first calls may write the same file.
+            // Extraction runs outside the lock, so concurrent first calls each write a file and the
+            // last one is cached.
             using (var fs = System.IO.File.Create(tempPath))
             {
                 stream.CopyTo(fs);
@@ -468,9 +468,12 @@ namespace Tweener
                     if (icon)
                     {
                         // Scales the image to 24x24 regardless of its source aspect ratio.
-                        return new Bitmap(new Bitmap(stream), 24, 24);
+                        using (var full = new Bitmap(stream))
+                            return new Bitmap(full, 24, 24);
                     }
-                    else return new Bitmap(stream);
+                    // A copy, so the returned Bitmap does not need the stream that closes here.
+                    else using (var full = new Bitmap(stream))
+                        return new Bitmap(full);
                 }
             }
             catch
@@ -487,10 +490,11 @@ namespace Tweener
             // about 4 seconds, and that thread is blocked for the whole wait.
             System.Threading.Tasks.Task.Run(() =>
             {
-                var w = new BRADERO.SplashScreen();
-                w.Show();
+                BRADERO.SplashScreen w = null;
+                // The window is created, shown and closed on the UI thread.
+                Rhino.RhinoApp.InvokeOnUiThread((Action)(() => { w = new BRADERO.SplashScreen(); w.Show(); }));
                 System.Threading.Tasks.Task.Delay(4000).Wait();
-                w.Close();
+                Rhino.RhinoApp.InvokeOnUiThread((Action)(() => w.Close()));
             });
         }
 
