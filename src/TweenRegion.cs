@@ -59,6 +59,8 @@ namespace Tweener
             };
 
             Mesh[] TweenRegion = Mesh.CreateFromBrep(JC, TweenRegionMeshingParams);
+            if (TweenRegion == null || TweenRegion.Length == 0)
+                return null;
 
             if (TweenRegion.Length >= 2)
             {
@@ -161,11 +163,11 @@ namespace Tweener
                 ABM2.Vertices.SetVertex(i, ABM2.Vertices[i].X, ABM2.Vertices[i].Y, ABM2.TextureCoordinates[i].X);
 
             // line below sets the mesh global isocurves by Z, ABM contains the scalar field from 0 to 1 and thus linspace production 
-            PlanarTweenPolylines = Intersection.MeshPlane(ABM2, DefaultFactors.Select(i => new Plane(0, 0, 1, -i)));
+            PlanarTweenPolylines = Intersection.MeshPlane(ABM2, DefaultFactors.Select(i => new Plane(0, 0, 1, -i))) ?? new Rhino.Geometry.Polyline[0];
             if (PlanarTweenPolylines == null || PlanarTweenPolylines.Length == 0)
             {
                 RhinoApp.WriteLine("Some problem, could not find any tween curves ... please file a bug report with your input curves.");
-                return;
+                // The mesh is still flattened and the previous tween curves removed below.
             }
 
             for (int j = 0; j < PlanarTweenPolylines.Length; j++)
