@@ -163,11 +163,12 @@ namespace Tweener
                 ABM2.Vertices.SetVertex(i, ABM2.Vertices[i].X, ABM2.Vertices[i].Y, ABM2.TextureCoordinates[i].X);
 
             // line below sets the mesh global isocurves by Z, ABM contains the scalar field from 0 to 1 and thus linspace production 
-            PlanarTweenPolylines = Intersection.MeshPlane(ABM2, DefaultFactors.Select(i => new Plane(0, 0, 1, -i))) ?? new Rhino.Geometry.Polyline[0];
+            PlanarTweenPolylines = Intersection.MeshPlane(ABM2, DefaultFactors.Select(i => new Plane(0, 0, 1, -i)));
             if (PlanarTweenPolylines == null || PlanarTweenPolylines.Length == 0)
             {
                 RhinoApp.WriteLine("Some problem, could not find any tween curves ... please file a bug report with your input curves.");
-                // The mesh is still flattened and the previous tween curves removed below.
+                // No curves: the mesh is still flattened and the previous ones removed below.
+                PlanarTweenPolylines = new Rhino.Geometry.Polyline[0];
             }
 
             for (int j = 0; j < PlanarTweenPolylines.Length; j++)

@@ -465,15 +465,17 @@ namespace Tweener
                 using (var stream = asm.GetManifestResourceStream(resourceName))
                 {
                     if (stream == null) return null;
-                    if (icon)
+                    // Both results are copies, so the returned Bitmap does not need the stream that
+                    // closes here.
+                    using (var full = new Bitmap(stream))
                     {
-                        // Scales the image to 24x24 regardless of its source aspect ratio.
-                        using (var full = new Bitmap(stream))
+                        if (icon)
+                        {
+                            // Scales the image to 24x24 regardless of its source aspect ratio.
                             return new Bitmap(full, 24, 24);
+                        }
+                        else return new Bitmap(full);
                     }
-                    // A copy, so the returned Bitmap does not need the stream that closes here.
-                    else using (var full = new Bitmap(stream))
-                        return new Bitmap(full);
                 }
             }
             catch
