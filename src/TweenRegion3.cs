@@ -132,10 +132,10 @@ namespace Tweener
             for (int i = 0; i < map1.Length; i++)
             {
                 int b = map1[i];
-                // Per-vertex status codes passed to the native solver: 5 marks a vertex on no
-                // boundary, 3 a vertex on a "to" polyline (Item2 true), and 1 a vertex on a "from"
-                // polyline. The order must match map1, which is indexed by mesh vertex.
-                s[i] = b < 0 ? 5 : polylines[b].Item2 ? 3 : 1;
+                // Per-vertex status codes passed to the native solver: a vertex on no boundary is
+                // Interior, one on a "to" polyline (Item2 true) DiriHot, and one on a "from"
+                // polyline DiriCold. The order must match map1, which is indexed by mesh vertex.
+                s[i] = (int)(b < 0 ? BoundaryStatus.Interior : polylines[b].Item2 ? BoundaryStatus.DiriHot : BoundaryStatus.DiriCold);
             }
 
             return s;
