@@ -313,10 +313,10 @@ namespace Tweener
             // The weld tolerance scales with the mesh size, for example a diagonal of 100 gives a
             // radius of 1e-4, so the same relative gap is merged on small and large meshes.
             double weldRadius = ABM.GetBoundingBox(false).Diagonal.Length / 1e6;
-            var (welttVert, welttTri, vert2Weldvert) =
+            var (weldedVert, weldedTri, vert2Weldvert) =
                 SolverHandle.Weld(vert, face, weldRadius);
-            int newNumVert = welttVert.Length / 3;
-            int newNumTri = welttTri.Length / 3;
+            int newNumVert = weldedVert.Length / 3;
+            int newNumTri = weldedTri.Length / 3;
             // When the counts are unchanged, the input mesh itself is returned with the map v ->
             // v, instead of a rebuilt copy.
             if (newNumVert == oldNumVert && newNumTri == oldNumFace)
@@ -332,11 +332,11 @@ namespace Tweener
             welded.Vertices.UseDoublePrecisionVertices = true;
             welded.Vertices.Capacity = newNumVert;
             for (int i = 0; i < newNumVert; i++)
-                welded.Vertices.Add(welttVert[3 * i], welttVert[3 * i + 1], welttVert[3 * i + 2]);
+                welded.Vertices.Add(weldedVert[3 * i], weldedVert[3 * i + 1], weldedVert[3 * i + 2]);
 
             welded.Faces.Capacity = newNumTri;
             for (int i = 0; i < newNumTri; i++)
-                welded.Faces.AddFace(welttTri[3 * i], welttTri[3 * i + 1], welttTri[3 * i + 2]);
+                welded.Faces.AddFace(weldedTri[3 * i], weldedTri[3 * i + 1], weldedTri[3 * i + 2]);
 
             int nrmvtx = oldNumVert - newNumVert;
             if (nrmvtx > 0)
@@ -517,8 +517,8 @@ namespace Tweener
                 // Same single-boundary source as in the main constructor, written inline.
                 // gaugeRhoScale needs firstBoundary, which ClassifyBoundary set above.
                 double rs = gaugeRhoScale(Math.Pow(Scale / 5, 2), 1);
-                int somebla = Array.FindIndex(ABM2boundin2boundplcin1, x => x >= 0);
-                var somebound = ABM2.Vertices[somebla];
+                int someboundIndex = Array.FindIndex(ABM2boundin2boundplcin1, x => x >= 0);
+                var somebound = ABM2.Vertices[someboundIndex];
                 Parallel.For(0, ABM2.Vertices.Count, i =>
                 {
                     if (ABM2boundin2boundplcin1[i] >= 0) return;
@@ -558,8 +558,7 @@ namespace Tweener
             Stopwatch t = new Stopwatch();
             t.Start();
 
-            Tuple<Mesh, int[]> ttmp = WeldMesh(ABMi);
-            Mesh ABM = ttmp.Item1;
+            Mesh ABM = WeldMesh(ABMi).Item1;
             // Boundary classification and the solver both index by mesh vertex, so every vertex
             // has to be its own topology vertex.
             if (ABM.TopologyVertices.Count != ABM.Vertices.Count)
@@ -898,11 +897,11 @@ namespace Tweener
             // The result maps the peak response of a unit Gaussian source onto Scale. For example,
             // with Scale = 100 and a peak |solution| of 0.5, it returns 200. A near-zero peak
             // would make the ratio blow up, so it throws instead.
-            double macabs = Solver.solutions.Max(t => Math.Abs(t));
-            if (macabs < 1e-15)
+            double maxAbs = Solver.solutions.Max(t => Math.Abs(t));
+            if (maxAbs < 1e-15)
                 throw new Exception("Could not gauge Poisson model. Is your mesh extremely small? Please file bug report.");
 
-            return Scale / macabs;
+            return Scale / maxAbs;
         }
 
         public void BoundaryToScalarField()
