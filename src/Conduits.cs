@@ -68,10 +68,10 @@ namespace Tweener
                 t = 0;
             else if (t > 1)
                 t = 1;
-            byte nuans = (byte)System.Math.Round(255 * (1 - t));
-            if (nuans == alpha)
+            byte newAlpha = (byte)System.Math.Round(255 * (1 - t));
+            if (newAlpha == alpha)
                 return;
-            alpha = nuans;
+            alpha = newAlpha;
             ResetTexture();
 
         }

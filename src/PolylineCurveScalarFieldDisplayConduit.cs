@@ -25,11 +25,9 @@ namespace Tweener
         {
             this.A = A.Duplicate();
             BoundingBox BB = this.A.BoundingBox; // stupid, but still better than setting Z=0
-            // The names are swapped: zmax holds the smallest value and zmin the largest, and the
-            // box is built with the smallest Z as its minimum.
-            double zmax = vals.Min();
-            double zmin = vals.Max();
-            this.b = new BoundingBox(BB.Min.X, BB.Min.Y, zmax, BB.Max.X, BB.Max.Y, zmin);
+            double zmin = vals.Min();
+            double zmax = vals.Max();
+            this.b = new BoundingBox(BB.Min.X, BB.Min.Y, zmin, BB.Max.X, BB.Max.Y, zmax);
             for (int i = 0; i < this.A.Count; i++)
                 this.A.Z[i] = vals[i];
             this.col = col;
@@ -45,9 +43,9 @@ namespace Tweener
         public void Set(double[] vals)
         {
             BoundingBox BB = A.BoundingBox; // stupid, but still better than setting Z=0
-            double zmax = vals.Min();
-            double zmin = vals.Max();
-            this.b = new BoundingBox(BB.Min.X, BB.Min.Y, zmax, BB.Max.X, BB.Max.Y, zmin);
+            double zmin = vals.Min();
+            double zmax = vals.Max();
+            this.b = new BoundingBox(BB.Min.X, BB.Min.Y, zmin, BB.Max.X, BB.Max.Y, zmax);
             for (int i = 0; i < A.Count; i++)
                 A.Z[i] = vals[i];
         }
