@@ -99,7 +99,7 @@ namespace Tweener
             
             // Levels are sin²(f/(n+1) · π/2) for f = 1..n, e.g. n = 3 gives about 0.146, 0.5 and
             // 0.854, so curves bunch near both boundaries.
-            DefaultFactors = Enumerable.Range(1, nfactors).Select(f => Math.Pow(Math.Sin((double)f / (double)(nfactors + 1) * Math.PI / 2.0), 2)).ToArray(); // The square sine function gives the greatest and smallest distance between tween curves
+            DefaultFactors = Enumerable.Range(1, nfactors).Select(f => Math.Pow(Math.Sin((double)f / (nfactors + 1) * Math.PI / 2.0), 2)).ToArray(); // The square sine function gives the greatest and smallest distance between tween curves
 
             CommitScalarFieldToIsolines(smoothness); // calculates intermediate tween curves
 
@@ -195,7 +195,7 @@ namespace Tweener
             }
 
             // Add isoline curve visuals
-            TweenCurvesConduit = PlanarTweenPolylines.Select(tt => new PolylineCurveScalarFieldDisplayConduit(tt, System.Drawing.Color.MediumPurple, false) { Enabled = true }).ToList(); ;
+            TweenCurvesConduit = PlanarTweenPolylines.Select(tt => new PolylineCurveScalarFieldDisplayConduit(tt, System.Drawing.Color.MediumPurple, false) { Enabled = true }).ToList();
             if (TweenMeshConduit != null)
                 TweenMeshConduit.Enabled = true;
 
