@@ -363,12 +363,12 @@ namespace Tweener
                                         break;
                                     }
 
-                                    Tuple<int, int, int, int> fff = segments.First();
+                                    Tuple<int, int, int, int> start = segments.First();
 
-                                    seq.AddFirst(new Tuple<int, int>(fff.Item1, fff.Item2));
-                                    seq.AddFirst(new Tuple<int, int>(fff.Item3, fff.Item4));
+                                    seq.AddFirst(new Tuple<int, int>(start.Item1, start.Item2));
+                                    seq.AddFirst(new Tuple<int, int>(start.Item3, start.Item4));
 
-                                    segments.Remove(fff);
+                                    segments.Remove(start);
                                 }
                             }
                         }
