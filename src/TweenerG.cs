@@ -145,7 +145,7 @@ namespace Tweener
         /// The empty entry also matches a resource whose name carries no extension.
         /// </summary>
         static readonly string[] SupportedExtensions = { ".png", ".PNG", ".jpg", ".jpeg", ".bmp", ".BMP", "" };
-        private static readonly string weare = "Tweener.";
+        private static readonly string resourcePrefix = "Tweener.";
         private static string FindTextureResourceName(string baseResourceName) 
         {
             var asm = typeof(TweenerG).Assembly;
@@ -157,7 +157,7 @@ namespace Tweener
                 {
                      // Returns the first match in manifest order, so if two resources differ only
                      // by extension, either one may win.
-                     if (resourceName.Equals($"{weare}{baseResourceName}{ext}", StringComparison.OrdinalIgnoreCase)) 
+                     if (resourceName.Equals($"{resourcePrefix}{baseResourceName}{ext}", StringComparison.OrdinalIgnoreCase)) 
                      {
                          return resourceName;
                      } 
@@ -459,7 +459,7 @@ namespace Tweener
             {
                 var asm = typeof(TweenerG).Assembly;
                 // Same matching rule as FindTextureResourceName.
-                string resourceName = asm.GetManifestResourceNames().FirstOrDefault(rn => SupportedExtensions.Any(ext => rn.Equals($"{weare}{baseResourceName}{ext}", StringComparison.OrdinalIgnoreCase)));
+                string resourceName = asm.GetManifestResourceNames().FirstOrDefault(rn => SupportedExtensions.Any(ext => rn.Equals($"{resourcePrefix}{baseResourceName}{ext}", StringComparison.OrdinalIgnoreCase)));
                 if (resourceName == null) return null;
 
                 using (var stream = asm.GetManifestResourceStream(resourceName))
@@ -486,7 +486,7 @@ namespace Tweener
 
         public static string macaddress => sh?.macaddress();
 
-        public static void PoshEto()
+        public static void ShowSplashScreen()
         {
             // Runs on a thread-pool thread and returns immediately; the splash screen closes after
             // about 4 seconds, and that thread is blocked for the whole wait.
@@ -494,9 +494,9 @@ namespace Tweener
             {
                 BRADERO.SplashScreen w = null;
                 // The window is created, shown and closed on the UI thread.
-                Rhino.RhinoApp.InvokeOnUiThread((Action)(() => { w = new BRADERO.SplashScreen(); w.Show(); }));
+                Rhino.RhinoApp.InvokeOnUiThread(() => { w = new BRADERO.SplashScreen(); w.Show(); });
                 System.Threading.Tasks.Task.Delay(4000).Wait();
-                Rhino.RhinoApp.InvokeOnUiThread((Action)(() => w.Close()));
+                Rhino.RhinoApp.InvokeOnUiThread(() => w.Close());
             });
         }
 

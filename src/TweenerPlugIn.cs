@@ -16,7 +16,7 @@ namespace Tweener
 
         protected override LoadReturnCode OnLoad(ref string errorMessage)
         {
-            TweenerG.PoshEto();
+            TweenerG.ShowSplashScreen();
             return LoadReturnCode.Success;
         }
     }
