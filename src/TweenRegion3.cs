@@ -514,18 +514,10 @@ namespace Tweener
 
             if (BoundaryPolylines.Length == 1)
             {
-                // Same single-boundary source as in the main constructor, written inline.
-                // gaugeRhoScale needs firstBoundary, which ClassifyBoundary set above.
+                // Same single-boundary source as in the main constructor. gaugeRhoScale and
+                // FillInteriorGaussian need firstBoundary, which ClassifyBoundary set above.
                 double rs = gaugeRhoScale(Math.Pow(Scale / 5, 2), 1);
-                int someboundIndex = Array.FindIndex(ABM2boundin2boundplcin1, x => x >= 0);
-                var somebound = ABM2.Vertices[someboundIndex];
-                Parallel.For(0, ABM2.Vertices.Count, i =>
-                {
-                    if (ABM2boundin2boundplcin1[i] >= 0) return;
-
-                    double dist = ABM2.Vertices[i].DistanceTo(somebound);
-                    rho[i] = -Math.Exp(-dist * dist / Math.Pow(Scale / 5, 2)) * rs;
-                });
+                FillInteriorGaussian(rho, Math.Pow(Scale / 5, 2), -rs);
             }
         }
 
