@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 
 namespace Tweener
@@ -458,8 +457,7 @@ namespace Tweener
             try
             {
                 var asm = typeof(TweenerG).Assembly;
-                // Same matching rule as FindTextureResourceName.
-                string resourceName = asm.GetManifestResourceNames().FirstOrDefault(rn => SupportedExtensions.Any(ext => rn.Equals($"{resourcePrefix}{baseResourceName}{ext}", StringComparison.OrdinalIgnoreCase)));
+                string resourceName = FindTextureResourceName(baseResourceName);
                 if (resourceName == null) return null;
 
                 using (var stream = asm.GetManifestResourceStream(resourceName))
